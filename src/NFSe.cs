@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Xml.Linq;
+using Dll_Dratetec_NFSe.Assinatura;
+using Dll_Dratetec_NFSe.Enuns;
+
+namespace Dll_Dratetec_NFSe
+{
+    // Cliente do web service municipal, ABRASF 2.02 sobre SOAP 1.1.
+    public class NFSe
+    {
+        static readonly XNamespace ns = "http://www.abrasf.org.br/nfse.xsd", nsWS = "http://nfse.abrasf.org.br";
+
+        public string Numero = "", Verificador = "", DataHora = "", Erro = "", ErroXML = "", XMLRetornoWS = "";
+        XDocument oRetorno;
+
+        public bool GeraNFse(string lcxml, int lnWS)
+        {
+            if (!Envia("GerarNfse", lcxml, lnWS))
+                return false;
+            Numero = Valor(oRetorno, "Numero");
+            Verificador = Valor(oRetorno, "CodigoVerificacao");
+            DataHora = Valor(oRetorno, "DataEmissao");
+            return true;
+        }
+
+        public bool CancelaNFSe(string lcNumeroNFSe, short lnTipoId, string lcIdentificador, string lcInscricaoMunicipal, string lcCodMunicipioIBGE, Configuracao.OperacaoCancelamento OperCancel, out string lcDataHoraCancelamento, int lnWS)
+        {
+            XElement oPedido = new XElement(ns + "CancelarNfseEnvio", new XElement(ns + "Pedido", new XElement(ns + "InfPedidoCancelamento", new XAttribute("Id", "C" + lcNumeroNFSe),
+                new XElement(ns + "IdentificacaoNfse", new XElement(ns + "Numero", lcNumeroNFSe), CpfCnpj(lnTipoId, lcIdentificador), new XElement(ns + "InscricaoMunicipal", lcInscricaoMunicipal), new XElement(ns + "CodigoMunicipio", lcCodMunicipioIBGE)),
+                new XElement(ns + "CodigoCancelamento", (int)OperCancel))));
+            string lcAssinado;
+            new AssinaturaEnvelopes().Assinar(oPedido.ToString(), 2, Configuracao.Certificado, out lcAssinado);
+            bool lOK = Envia("CancelarNfse", lcAssinado, lnWS);
+            lcDataHoraCancelamento = lOK ? Valor(oRetorno, "DataHora") : "";
+            return lOK;
+        }
+
+        public bool ConsultaNFSe(string lcNumeroNFSeInicial, string lcNumeroNFSeFinal, short lnTipoId, string lcIdentificador, string lcInscricaoMunicipal, out string lcRetornoFormatado, int lnWS)
+        {
+            XElement oConsulta = new XElement(ns + "ConsultarNfseFaixaEnvio",
+                new XElement(ns + "Prestador", CpfCnpj(lnTipoId, lcIdentificador), new XElement(ns + "InscricaoMunicipal", lcInscricaoMunicipal)),
+                new XElement(ns + "Faixa", new XElement(ns + "NumeroNfseInicial", lcNumeroNFSeInicial), new XElement(ns + "NumeroNfseFinal", lcNumeroNFSeFinal)),
+                new XElement(ns + "Pagina", 1));
+            bool lOK = Envia("ConsultarNfseFaixa", oConsulta.ToString(), lnWS);
+            // Uma linha por NFS-e: número, verificador, emissão, valor dos serviços e situação.
+            lcRetornoFormatado = lOK ? string.Concat(oRetorno.Descendants(ns + "CompNfse").Select(n => string.Join(" | ", Valor(n, "Numero"), Valor(n, "CodigoVerificacao"),
+                Valor(n, "DataEmissao"), Valor(n, "ValorServicos"), n.Element(ns + "NfseCancelamento") == null ? "Normal" : "Cancelada") + "\r\n")) : "";
+            return lOK;
+        }
+
+        // lnTipoId 1 é CPF, 2 é CNPJ.
+        static XElement CpfCnpj(short lnTipoId, string lcIdentificador)
+        {
+            return new XElement(ns + "CpfCnpj", new XElement(ns + (lnTipoId == 1 ? "Cpf" : "Cnpj"), lcIdentificador));
+        }
+
+        static string Valor(XContainer oXml, string lcTag)
+        {
+            return oXml.Descendants(ns + lcTag).Select(e => e.Value).FirstOrDefault() ?? "";
+        }
+
+        bool Envia(string lcOperacao, string lcDados, int lnWS)
+        {
+            XNamespace nsSoap = "http://schemas.xmlsoap.org/soap/envelope/";
+            string lcEnvelope = new XElement(nsSoap + "Envelope", new XElement(nsSoap + "Body", new XElement(nsWS + (lcOperacao + "Request"),
+                new XElement(nsWS + "nfseCabecMsg", new XElement(ns + "cabecalho", new XAttribute("versao", "2.02"), new XElement(ns + "versaoDados", "2.02")).ToString()),
+                new XElement(nsWS + "nfseDadosMsg", lcDados)))).ToString();
+            try
+            {
+                HttpWebRequest oRequisicao = (HttpWebRequest)WebRequest.Create(lnWS == 1 ? Configuracao.URLProducao : Configuracao.URLHomologacao);
+                oRequisicao.Method = "POST";
+                oRequisicao.ContentType = "text/xml; charset=utf-8";
+                oRequisicao.Headers.Add("SOAPAction", nsWS.NamespaceName + "/" + lcOperacao);
+                if (Configuracao.Certificado != null)
+                    oRequisicao.ClientCertificates.Add(Configuracao.Certificado);
+                using (StreamWriter oEnvio = new StreamWriter(oRequisicao.GetRequestStream()))
+                    oEnvio.Write(lcEnvelope);
+                XMLRetornoWS = XDocument.Load(oRequisicao.GetResponse().GetResponseStream()).Descendants(nsWS + "outputXML").First().Value;
+                oRetorno = XDocument.Parse(XMLRetornoWS);
+            }
+            catch (Exception ex)
+            {
+                Erro = ex.Message;
+                return false;
+            }
+
+            XElement oMensagens = oRetorno.Descendants(ns + "ListaMensagemRetorno").FirstOrDefault();
+            if (oMensagens == null)
+                return true;
+            ErroXML = oMensagens.ToString();
+            Erro = string.Concat(oMensagens.Elements().Select(m => Valor(m, "Codigo") + " - " + Valor(m, "Mensagem") + " " + Valor(m, "Correcao") + "\r\n"));
+            return false;
+        }
+    }
+}
