@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Mail;
 using System.Xml;
 using System.Xml.Linq;
+using System.Xml.Schema;
 using Dll_Dratetec_NFSe.Enuns;
 
 namespace Dll_Dratetec_NFSe
@@ -15,20 +16,17 @@ namespace Dll_Dratetec_NFSe
             return XDocument.Parse(XML).ToString();
         }
 
-        // O schema fica ao lado da DLL, já que a pasta de trabalho do host COM é qualquer uma.
         public static void ValidaSchemaXML(string lcXML)
         {
-            string lcSchema = Path.Combine(Path.GetDirectoryName(new Uri(typeof(Funcoes).Assembly.CodeBase).LocalPath), "nfse.xsd");
+            string lcSchema = new Uri(new Uri(typeof(Funcoes).Assembly.CodeBase), "nfse.xsd").LocalPath;
             if (!File.Exists(lcSchema))
                 throw new SchemaXmlException("Schema não encontrado: " + lcSchema);
 
-            XmlReaderSettings oConfig = new XmlReaderSettings { ValidationType = ValidationType.Schema };
-            oConfig.Schemas.Add(null, lcSchema);
-            oConfig.ValidationEventHandler += (s, e) => Configuracao.MSGValidacaoCertificado += e.Message + "\r\n";
+            XmlSchemaSet oSchemas = new XmlSchemaSet();
+            oSchemas.Add(null, lcSchema);
             try
             {
-                using (XmlReader oLeitor = XmlReader.Create(new StringReader(lcXML), oConfig))
-                    while (oLeitor.Read()) { }
+                XDocument.Parse(lcXML).Validate(oSchemas, (s, e) => Configuracao.MSGValidacaoCertificado += e.Message + "\r\n");
             }
             catch (XmlException ex)
             {
@@ -41,16 +39,13 @@ namespace Dll_Dratetec_NFSe
             lcMensagemErro = "";
             try
             {
-                using (MailMessage oMensagem = new MailMessage(new MailAddress(lcRemetente, lcNomeRemetente), new MailAddress(lcDestinatario, lcNomeDestinatario)))
-                using (SmtpClient oSmtp = new SmtpClient(lcSMTP, lnPorta) { EnableSsl = lSSL, Credentials = new NetworkCredential(lcLogin, lcSenha) })
+                using (MailMessage oMensagem = new MailMessage(new MailAddress(lcRemetente, lcNomeRemetente), new MailAddress(lcDestinatario, lcNomeDestinatario)) { Subject = lcAssunto, Body = lcMensagem })
                 {
                     if (lcDestinatarioAlternativo != "")
                         oMensagem.CC.Add(lcDestinatarioAlternativo);
                     if (lcCaminhoAnexo != "")
                         oMensagem.Attachments.Add(new Attachment(lcCaminhoAnexo));
-                    oMensagem.Subject = lcAssunto;
-                    oMensagem.Body = lcMensagem;
-                    oSmtp.Send(oMensagem);
+                    new SmtpClient(lcSMTP, lnPorta) { EnableSsl = lSSL, Credentials = new NetworkCredential(lcLogin, lcSenha) }.Send(oMensagem);
                 }
                 return true;
             }

@@ -11,7 +11,7 @@ namespace Dll_Dratetec_NFSe
     // Cliente do web service municipal, ABRASF 2.02 sobre SOAP 1.1.
     public class NFSe
     {
-        static readonly XNamespace ns = "http://www.abrasf.org.br/nfse.xsd", nsWS = "http://nfse.abrasf.org.br";
+        static XNamespace ns = "http://www.abrasf.org.br/nfse.xsd", nsWS = "http://nfse.abrasf.org.br";
 
         public string Numero = "", Verificador = "", DataHora = "", Erro = "", ErroXML = "", XMLRetornoWS = "";
         XDocument oRetorno;
@@ -28,33 +28,33 @@ namespace Dll_Dratetec_NFSe
 
         public bool CancelaNFSe(string lcNumeroNFSe, short lnTipoId, string lcIdentificador, string lcInscricaoMunicipal, string lcCodMunicipioIBGE, Configuracao.OperacaoCancelamento OperCancel, out string lcDataHoraCancelamento, int lnWS)
         {
-            XElement oPedido = new XElement(ns + "CancelarNfseEnvio", new XElement(ns + "Pedido", new XElement(ns + "InfPedidoCancelamento", new XAttribute("Id", "C" + lcNumeroNFSe),
-                new XElement(ns + "IdentificacaoNfse", new XElement(ns + "Numero", lcNumeroNFSe), CpfCnpj(lnTipoId, lcIdentificador), new XElement(ns + "InscricaoMunicipal", lcInscricaoMunicipal), new XElement(ns + "CodigoMunicipio", lcCodMunicipioIBGE)),
-                new XElement(ns + "CodigoCancelamento", (int)OperCancel))));
             string lcAssinado;
-            new AssinaturaEnvelopes().Assinar(oPedido.ToString(), 2, Configuracao.Certificado, out lcAssinado);
+            new AssinaturaEnvelopes().Assinar(E("CancelarNfseEnvio", E("Pedido", E("InfPedidoCancelamento", new XAttribute("Id", "C" + lcNumeroNFSe),
+                E("IdentificacaoNfse", E("Numero", lcNumeroNFSe), CpfCnpj(lnTipoId, lcIdentificador), E("InscricaoMunicipal", lcInscricaoMunicipal), E("CodigoMunicipio", lcCodMunicipioIBGE)),
+                E("CodigoCancelamento", (int)OperCancel)))).ToString(), 2, Configuracao.Certificado, out lcAssinado);
             bool lOK = Envia("CancelarNfse", lcAssinado, lnWS);
             lcDataHoraCancelamento = lOK ? Valor(oRetorno, "DataHora") : "";
             return lOK;
         }
 
+        // Uma linha por NFS-e: número, verificador, emissão, valor dos serviços e situação.
         public bool ConsultaNFSe(string lcNumeroNFSeInicial, string lcNumeroNFSeFinal, short lnTipoId, string lcIdentificador, string lcInscricaoMunicipal, out string lcRetornoFormatado, int lnWS)
         {
-            XElement oConsulta = new XElement(ns + "ConsultarNfseFaixaEnvio",
-                new XElement(ns + "Prestador", CpfCnpj(lnTipoId, lcIdentificador), new XElement(ns + "InscricaoMunicipal", lcInscricaoMunicipal)),
-                new XElement(ns + "Faixa", new XElement(ns + "NumeroNfseInicial", lcNumeroNFSeInicial), new XElement(ns + "NumeroNfseFinal", lcNumeroNFSeFinal)),
-                new XElement(ns + "Pagina", 1));
-            bool lOK = Envia("ConsultarNfseFaixa", oConsulta.ToString(), lnWS);
-            // Uma linha por NFS-e: número, verificador, emissão, valor dos serviços e situação.
+            bool lOK = Envia("ConsultarNfseFaixa", E("ConsultarNfseFaixaEnvio", E("Prestador", CpfCnpj(lnTipoId, lcIdentificador), E("InscricaoMunicipal", lcInscricaoMunicipal)),
+                E("Faixa", E("NumeroNfseInicial", lcNumeroNFSeInicial), E("NumeroNfseFinal", lcNumeroNFSeFinal)), E("Pagina", 1)).ToString(), lnWS);
             lcRetornoFormatado = lOK ? string.Concat(oRetorno.Descendants(ns + "CompNfse").Select(n => string.Join(" | ", Valor(n, "Numero"), Valor(n, "CodigoVerificacao"),
                 Valor(n, "DataEmissao"), Valor(n, "ValorServicos"), n.Element(ns + "NfseCancelamento") == null ? "Normal" : "Cancelada") + "\r\n")) : "";
             return lOK;
         }
 
-        // lnTipoId 1 é CPF, 2 é CNPJ.
+        static XElement E(string lcTag, params object[] oConteudo)
+        {
+            return new XElement(ns + lcTag, oConteudo);
+        }
+
         static XElement CpfCnpj(short lnTipoId, string lcIdentificador)
         {
-            return new XElement(ns + "CpfCnpj", new XElement(ns + (lnTipoId == 1 ? "Cpf" : "Cnpj"), lcIdentificador));
+            return E("CpfCnpj", E(lnTipoId == 1 ? "Cpf" : "Cnpj", lcIdentificador));
         }
 
         static string Valor(XContainer oXml, string lcTag)
@@ -66,7 +66,7 @@ namespace Dll_Dratetec_NFSe
         {
             XNamespace nsSoap = "http://schemas.xmlsoap.org/soap/envelope/";
             string lcEnvelope = new XElement(nsSoap + "Envelope", new XElement(nsSoap + "Body", new XElement(nsWS + (lcOperacao + "Request"),
-                new XElement(nsWS + "nfseCabecMsg", new XElement(ns + "cabecalho", new XAttribute("versao", "2.02"), new XElement(ns + "versaoDados", "2.02")).ToString()),
+                new XElement(nsWS + "nfseCabecMsg", E("cabecalho", new XAttribute("versao", "2.02"), E("versaoDados", "2.02")).ToString()),
                 new XElement(nsWS + "nfseDadosMsg", lcDados)))).ToString();
             try
             {

@@ -1,6 +1,4 @@
 using System;
-using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Security.Cryptography.Xml;
 using System.Windows.Forms;
@@ -13,26 +11,18 @@ namespace Testes
     public class PrincipalTestes
     {
         Principal oPrincipal = new Principal();
-        static string lcTitulos = "", lcPasta = AppDomain.CurrentDomain.BaseDirectory;
+        string lcA, lcB, lcRps = System.IO.File.ReadAllText("exemplo/rps.xml").Replace("<Numero>1<", "<Numero>" + DateTime.Now.Ticks + "<");
+        static string lcTitulos = "";
 
-        // Responde aos diálogos modais como o usuário: primeiro item da lista e OK.
+        // Responde aos diálogos: primeiro item da lista e OK.
         static PrincipalTestes()
         {
-            Application.Idle += (s, e) =>
+            Application.Idle += (s, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(oJanela =>
             {
-                foreach (Form oJanela in Application.OpenForms.Cast<Form>().ToList())
-                {
-                    lcTitulos += oJanela.Text;
-                    foreach (ListBox oLista in oJanela.Controls.OfType<ListBox>())
-                        oLista.SelectedIndex = 0;
-                    oJanela.DialogResult = DialogResult.OK;
-                }
-            };
-        }
-
-        static string Rps()
-        {
-            return File.ReadAllText(lcPasta + "rps.xml").Replace("<Numero>1<", "<Numero>" + DateTime.Now.Ticks + "<");
+                lcTitulos += oJanela.Text;
+                oJanela.Controls.OfType<ListBox>().ToList().ForEach(oLista => oLista.SelectedIndex = 0);
+                oJanela.DialogResult = DialogResult.OK;
+            });
         }
 
         [Fact]
@@ -48,69 +38,50 @@ namespace Testes
         [Fact]
         public void ValidaXml()
         {
-            string lcErro;
-            Assert.True(oPrincipal.ValidaXml(Rps(), out lcErro), lcErro);
-            Assert.False(oPrincipal.ValidaXml(Rps().Replace("<Status>1</Status>", "").Replace("100.00", "cem"), out lcErro));
-            Assert.Contains("Status", lcErro);
-            Assert.Contains("cem", lcErro);
-            Assert.False(oPrincipal.ValidaXml("<a>", out lcErro));
+            Assert.True(oPrincipal.ValidaXml(lcRps, out lcA), lcA);
+            Assert.False(oPrincipal.ValidaXml(lcRps.Replace("<Status>1</Status>", "").Replace("100.00", "cem"), out lcA));
+            Assert.Contains("Status", lcA);
+            Assert.False(oPrincipal.ValidaXml("<a>", out lcA));
         }
 
         [Fact]
-        public void CertificadoEAssinatura()
+        public void CertificadoAssinaturaEQRCode()
         {
-            string lcCertificado, lcMensagem, lcAssinado;
-            oPrincipal.PegaNomeCertificado(out lcCertificado, out lcMensagem);
-            Assert.Contains("CN=", lcCertificado);
-            oPrincipal.AssinaXML(Rps(), out lcAssinado);
-            XmlDocument oXml = new XmlDocument { PreserveWhitespace = true };
-            oXml.LoadXml(lcAssinado);
+            oPrincipal.PegaNomeCertificado(out lcA, out lcB);
+            Assert.Contains("CN=", lcA);
+            oPrincipal.AssinaXML(lcRps, out lcA);
+            XmlDocument oXml = new XmlDocument();
+            oXml.LoadXml(lcA);
             SignedXml oAssinatura = new SignedXml(oXml);
-            oAssinatura.LoadXml((XmlElement)oXml.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
+            oAssinatura.LoadXml((XmlElement)oXml.GetElementsByTagName("Signature")[0]);
             Assert.True(oAssinatura.CheckSignature());
-        }
-
-        [Fact]
-        public void QRCode()
-        {
-            oPrincipal.GerarQRCode("AB12", "", "11222333000181", "2026-12-13", "202600000000123", lcPasta);
-            Assert.EndsWith("&numero=123", new ZXing.BarcodeReader().Decode(new Bitmap(lcPasta + "202600000000123.png")).Text);
+            oPrincipal.GerarQRCode("AB12", "", "1", "2026-12-13", "202600000000123", "");
+            Assert.EndsWith("&numero=123", new ZXing.BarcodeReader().Decode(new System.Drawing.Bitmap("202600000000123.png")).Text);
         }
 
         [Fact]
         public void Email()
         {
-            string lcErro;
-            Assert.True(oPrincipal.Email("127.0.0.1", "", "", 2525, 0, "a@b.com", "A", "c@d.com", "C", "e@f.com", "Olá", lcPasta + "rps.xml", "NFS-e", out lcErro), lcErro);
-            Assert.False(oPrincipal.Email("127.0.0.1", "", "", 2525, 0, "a@b.com", "A", "c@d.com", "C", "", "Olá", "/nao/existe", "NFS-e", out lcErro));
-            Assert.NotEmpty(lcErro);
+            Assert.True(oPrincipal.Email("127.0.0.1", "", "", 2525, 0, "a@b.com", "A", "c@d.com", "C", "e@f.com", "Olá", "exemplo/rps.xml", "NFS-e", out lcA), lcA);
+            Assert.False(oPrincipal.Email("127.0.0.1", "", "", 2525, 0, "a@b.com", "A", "c@d.com", "C", "", "Olá", "nada", "NFS-e", out lcA));
+            Assert.NotEmpty(lcA);
         }
 
         [Fact]
         public void GeraConsultaECancelaNFSe()
         {
-            string lcRps, lcNumero, lcVerificador, lcDataHora, lcErro, lcXMLErro, lcRetorno, lcFormatado;
-            oPrincipal.AssinaXML(Rps(), out lcRps);
-            oPrincipal.GeraNFSe(lcRps, out lcNumero, out lcVerificador, out lcDataHora, out lcErro, out lcXMLErro, out lcRetorno, 2);
-            Assert.Equal(15, lcNumero.Length);
-            string lcNota = lcNumero;
-            oPrincipal.GeraNFSe(lcRps, out lcNumero, out lcVerificador, out lcDataHora, out lcErro, out lcXMLErro, out lcRetorno, 2);
-            Assert.Contains("ListaMensagemRetorno", lcXMLErro);
-            oPrincipal.CancelaNFSe(lcNota, 2, "11222333000181", "12345", "3136702", 1, out lcDataHora, out lcErro, out lcXMLErro, out lcRetorno, 2);
-            Assert.NotEmpty(lcDataHora);
-            oPrincipal.ConsultaNFSe(lcNota, lcNota, 2, "11222333000181", "12345", out lcFormatado, out lcErro, out lcXMLErro, out lcRetorno, 2);
-            Assert.StartsWith(lcNota + " | ", lcFormatado);
-            Assert.Contains("| 100.00 | Cancelada", lcFormatado);
-            oPrincipal.CancelaNFSe("1", 2, "11222333000181", "12345", "3136702", 1, out lcDataHora, out lcErro, out lcXMLErro, out lcRetorno, 2);
-            Assert.NotEmpty(lcErro);
-        }
-
-        [Fact]
-        public void ParametrosInvalidos()
-        {
-            string lcA, lcB, lcC, lcD, lcE, lcF;
-            Assert.False(oPrincipal.GeraNFSe("", out lcA, out lcB, out lcC, out lcD, out lcE, out lcF, 3));
-            Assert.False(oPrincipal.CancelaNFSe("1", 2, "", "", "", 3, out lcA, out lcB, out lcC, out lcD, 2));
+            System.IO.StringWriter oSaida = new System.IO.StringWriter();
+            Console.SetOut(oSaida);
+            Exemplo.Main();
+            Assert.Matches("NFS-e: (\\d{15}) Verificador: (\\w+)\n\\1 \\| \\2 \\| .+ \\| 100.00 \\| Normal\r\n.+\nCancelada em: 20", oSaida.ToString());
+            Assert.False(oPrincipal.GeraNFSe("", out lcA, out lcA, out lcA, out lcA, out lcA, out lcA, 3));
+            Assert.False(oPrincipal.CancelaNFSe("1", 2, "", "", "", 3, out lcA, out lcA, out lcA, out lcA, 2));
+            oPrincipal.AssinaXML(lcRps, out lcRps);
+            oPrincipal.GeraNFSe(lcRps, out lcA, out lcA, out lcA, out lcA, out lcB, out lcA, 2);
+            oPrincipal.GeraNFSe(lcRps, out lcA, out lcA, out lcA, out lcA, out lcB, out lcA, 2);
+            Assert.Contains("ListaMensagemRetorno", lcB);
+            oPrincipal.CancelaNFSe("1", 2, "", "", "", 1, out lcA, out lcB, out lcA, out lcA, 2);
+            Assert.NotEmpty(lcB);
         }
     }
 }

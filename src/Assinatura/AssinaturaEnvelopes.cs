@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Xml;
@@ -7,14 +6,14 @@ namespace Dll_Dratetec_NFSe.Assinatura
 {
     public class AssinaturaEnvelopes
     {
-        // lnTipo 1 assina cada InfDeclaracaoPrestacaoServico (RPS), 2 o InfPedidoCancelamento.
+        // lnTipo: 1 assina os RPS, 2 o pedido de cancelamento.
         public void Assinar(string lcxml, int lnTipo, X509Certificate2 oCertificado, out string lcXmlAssinado)
         {
             XmlDocument oXml = new XmlDocument { PreserveWhitespace = true };
             oXml.LoadXml(lcxml);
             string lcTag = lnTipo == 1 ? "InfDeclaracaoPrestacaoServico" : "InfPedidoCancelamento";
 
-            foreach (XmlElement oElemento in oXml.GetElementsByTagName(lcTag, "http://www.abrasf.org.br/nfse.xsd").Cast<XmlElement>().ToList())
+            foreach (XmlElement oElemento in oXml.GetElementsByTagName(lcTag))
             {
                 SignedXml oAssinatura = new SignedXml(oXml) { SigningKey = oCertificado.PrivateKey };
                 oAssinatura.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA1Url;

@@ -9,7 +9,7 @@ namespace Dll_Dratetec_NFSe.Assinatura
         public X509Certificate2 oCertificado;
         public string sSubject;
 
-        // X509Certificate2UI não existe no Mono: a escolha é feita numa janela própria.
+        // Janela própria: X509Certificate2UI não existe no Mono.
         public bool SelecionarCertificado()
         {
             X509Store oStore = new X509Store(StoreName.My, StoreLocation.CurrentUser);
