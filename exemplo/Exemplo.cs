@@ -1,7 +1,7 @@
 using System;
 using Dll_Dratetec_NFSe;
 
-// A ordem usual do host, em homologação, com um número de RPS novo.
+// A ordem usual do host, em homologação.
 public class Exemplo
 {
     public static void Main()

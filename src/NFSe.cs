@@ -8,7 +8,7 @@ using Dll_Dratetec_NFSe.Enuns;
 
 namespace Dll_Dratetec_NFSe
 {
-    // Cliente do web service municipal, ABRASF 2.02 sobre SOAP 1.1.
+    // Web service municipal, ABRASF 2.02 sobre SOAP 1.1.
     public class NFSe
     {
         static XNamespace ns = "http://www.abrasf.org.br/nfse.xsd", nsWS = "http://nfse.abrasf.org.br";
