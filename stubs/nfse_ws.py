@@ -32,9 +32,10 @@ def CancelarNfse(dados):
 
 
 def ConsultarNfseFaixa(dados):
+    prestador = dados.findtext('.//n:CpfCnpj/*', '', N)
     inicial, final = (int(dados.findtext('.//n:NumeroNfse' + c, '0', N)) for c in ('Inicial', 'Final'))
     achadas = ''.join('<CompNfse>%(nfse)s%(cancelada)s</CompNfse>' % nota for numero, nota in notas.items()
-                      if nota['prestador'] == dados.findtext('.//n:CpfCnpj/*', '', N) and inicial <= int(numero) <= final)
+                      if nota['prestador'] == prestador and inicial <= int(numero) <= final)
     return achadas and '<ListaNfse>%s</ListaNfse>' % achadas or erro('Nenhuma NFS-e na faixa')
 
 

@@ -15,6 +15,7 @@ namespace Dll_Dratetec_NFSe.Assinatura
             X509Store oStore = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             oStore.Open(OpenFlags.ReadOnly);
             X509Certificate2Collection oValidos = oStore.Certificates.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
+            oStore.Close();
 
             ListBox oLista = new ListBox { Dock = DockStyle.Fill };
             foreach (X509Certificate2 oItem in oValidos)
