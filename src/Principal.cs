@@ -260,14 +260,16 @@ namespace Dll_Dratetec_NFSe
                 //Link QRCODE
                 var lcLink = "http://nfse.pjf.mg.gov.br/Exportar/NotaPrestado?tp="+ lcTipo + "&h=" + lcCodVerificador + "&tomador=" + lcCNPJTomador.Trim() + "&prestador=" + lcCNPJPrestador.Trim() + "&data=" + lcData + "&numero=" + lcnotanfse;
 
-                var result = new Bitmap(qcodewriter.Write(lcLink));
-                
-                // The path is joined without a separator, so lcPathImagem must end with one. When
-                // it is empty, the file goes to the current working directory.
-                if(!string.IsNullOrEmpty(lcPathImagem))
-                    result.Save(lcPathImagem + lcnumeroNFSe + ".png");
-                else
-                    result.Save(lcnumeroNFSe + ".png");
+                using (var imagem = qcodewriter.Write(lcLink))
+                using (var result = new Bitmap(imagem))
+                {
+                    // The path is joined without a separator, so lcPathImagem must end with one. When
+                    // it is empty, the file goes to the current working directory.
+                    if(!string.IsNullOrEmpty(lcPathImagem))
+                        result.Save(lcPathImagem + lcnumeroNFSe + ".png");
+                    else
+                        result.Save(lcnumeroNFSe + ".png");
+                }
             }
             catch
             {

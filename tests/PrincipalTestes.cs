@@ -11,7 +11,7 @@ namespace Testes
     public class PrincipalTestes
     {
         Principal oPrincipal = new Principal();
-        string lcA, lcB, lcRps = System.IO.File.ReadAllText("exemplo/rps.xml").Replace("<Numero>1<", "<Numero>" + DateTime.Now.Ticks + "<");
+        string lcA, lcB, lcRps = System.IO.File.ReadAllText("exemplo/rps.xml");
         static string lcTitulos = "";
 
         // Responde aos diálogos: primeiro item da lista e OK.
