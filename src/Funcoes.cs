@@ -26,11 +26,11 @@ namespace Dll_Dratetec_NFSe
             oSchemas.Add(null, lcSchema);
             try
             {
-                XDocument.Parse(lcXML).Validate(oSchemas, (s, e) => Configuracao.MSGValidacaoCertificado += e.Message + "\r\n");
+                XDocument.Parse(lcXML).Validate(oSchemas, (s, e) => Configuracao.MSGValidacaoSchema += e.Message + "\r\n");
             }
             catch (XmlException ex)
             {
-                Configuracao.MSGValidacaoCertificado += ex.Message;
+                Configuracao.MSGValidacaoSchema += ex.Message;
             }
         }
 

@@ -190,11 +190,11 @@ namespace Dll_Dratetec_NFSe
 
             // The message is cleared first so text left by an earlier validation is not reported
             // as this call's error.
-            Configuracao.MSGValidacaoCertificado = "";
+            Configuracao.MSGValidacaoSchema = "";
             Funcoes.ValidaSchemaXML(lcXML);            
-            lcerro = Configuracao.MSGValidacaoCertificado;
+            lcerro = Configuracao.MSGValidacaoSchema;
             
-            if (string.IsNullOrEmpty(Configuracao.MSGValidacaoCertificado))
+            if (string.IsNullOrEmpty(Configuracao.MSGValidacaoSchema))
                 return true;
             else
                 return false;

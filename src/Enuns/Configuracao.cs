@@ -8,7 +8,7 @@ namespace Dll_Dratetec_NFSe.Enuns
         public enum OperacaoCancelamento { Erro = 1, ServicoNaoPrestado = 2, Duplicidade = 4 }
 
         public static X509Certificate2 Certificado;
-        public static string MSGValidacaoCertificado = "";
+        public static string MSGValidacaoSchema = "";
 
         // NFSE_URL, se definida, substitui os endereços.
         static string lcURL = Environment.GetEnvironmentVariable("NFSE_URL");
