@@ -133,7 +133,6 @@ namespace Dll_Dratetec_NFSe
                 return false;
             }
 
-            lcXMLRetornoWS = "";
             NFSe ONFSe = new NFSe();
             if (ONFSe.ConsultaNFSe(lcNumeroNFSeInicial, lcNumeroNFSeFinal, lnTipoId, lcIdentificador, lcInscricaoMunicipal,out lcRetornoFormatado, lnWS))
             {
@@ -215,7 +214,7 @@ namespace Dll_Dratetec_NFSe
                     CertificadoDigital CD = new CertificadoDigital();
                     if (!CD.SelecionarCertificado())
                     {
-                        System.Windows.Forms.MessageBox.Show("Nenhum certificado válido foi selecionado para sequência da operação.");
+                        MessageBox.Show("Nenhum certificado válido foi selecionado para sequência da operação.");
                         lErroNoCertificado=true;
                     }
                     else
@@ -244,9 +243,7 @@ namespace Dll_Dratetec_NFSe
             try
             {
                 var qcodewriter = new BarcodeWriter();
-                EncodingOptions options = new EncodingOptions { Width = 100, Height = 100, Margin = 0 };
-
-                qcodewriter.Options = options;
+                qcodewriter.Options = new EncodingOptions { Width = 100, Height = 100, Margin = 0 };
                 qcodewriter.Format = BarcodeFormat.QR_CODE;
 
                 // lcnumeroNFSe needs at least 15 characters; the 11 after the first 4 are parsed.
@@ -283,12 +280,7 @@ namespace Dll_Dratetec_NFSe
         {
             var dllVersion = Assembly.GetExecutingAssembly().GetName().Version;
 
-            var major = dllVersion.Major;
-            var minor = dllVersion.Minor;
-            var build = dllVersion.Build;
-            var revision = dllVersion.Revision;
-
-            return $"{major}.{minor}.{build}.{revision}";
+            return $"{dllVersion.Major}.{dllVersion.Minor}.{dllVersion.Build}.{dllVersion.Revision}";
 
         }
 
